@@ -120,9 +120,9 @@ namespace PrecisionBuildingProject2
                 {
                     ImprovedGUI.popUp = new PopUp(new PopUpField[3]
                     {
-                        new PopUpField("X", PrecisionBuilding.rotation, new Rect(0f, 0f, 80f, 60f)),
-                        new PopUpField("Y", PrecisionBuilding.rotation, new Rect(80f, 0f, 80f, 60f)),
-                        new PopUpField("Z", PrecisionBuilding.rotation, new Rect(160f, 0f, 80f, 60f))
+                        new PopUpField("X", PrecisionBuilding.offsetPlaceString[0], new Rect(0f, 0f, 80f, 60f)),
+                        new PopUpField("Y", PrecisionBuilding.offsetPlaceString[1], new Rect(80f, 0f, 80f, 60f)),
+                        new PopUpField("Z", PrecisionBuilding.offsetPlaceString[2], new Rect(160f, 0f, 80f, 60f))
                     }, delegate(float[] v)
                     {
                         for (int j = 0; j < 3; j++)
@@ -140,10 +140,10 @@ namespace PrecisionBuildingProject2
                 {
                     ImprovedGUI.popUp = new PopUp(new PopUpField[4]
                     {
-                        new PopUpField("X", PrecisionBuilding.rotation, new Rect(0f, 0f, 80f, 60f)),
-                        new PopUpField("Y", PrecisionBuilding.rotation, new Rect(80f, 0f, 80f, 60f)),
-                        new PopUpField("Z", PrecisionBuilding.rotation, new Rect(160f, 0f, 80f, 60f)),
-                        new PopUpField("D", PrecisionBuilding.rotation, new Rect(240f, 0f, 80f, 60f))
+                        new PopUpField("X", PrecisionBuilding.offsetPlaceString[3], new Rect(0f, 0f, 80f, 60f)),
+                        new PopUpField("Y", PrecisionBuilding.offsetPlaceString[4], new Rect(80f, 0f, 80f, 60f)),
+                        new PopUpField("Z", PrecisionBuilding.offsetPlaceString[5], new Rect(160f, 0f, 80f, 60f)),
+                        new PopUpField("D", PrecisionBuilding.offsetPlaceString[6], new Rect(240f, 0f, 80f, 60f))
                     }, delegate(float[] v)
                     {
                         for (int j = 0; j < 4; j++)

@@ -136,7 +136,8 @@ namespace PrecisionBuildingProject2
 
         public void Kill()
         {
-
+            // Lets go of the loaded blocks; the next paste reads the file again.
+            spawn = null;
         }
     }
 

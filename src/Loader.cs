@@ -36,11 +36,12 @@ namespace PrecisionBuildingProject2
         }
         private PrecisionBuilding precisionBuilding;
         public override void OnUnload() {
-            // Undoes OnLoad: the handler is detached before the object is destroyed so the scene
-            // event never reaches a destroyed component. Settings are then saved.
+            // Undoes OnLoad: the handlers are detached before the object is destroyed so neither the
+            // scene event nor a placed block reaches a destroyed component. Settings are then saved.
             if (precisionBuilding != null) {
                 precisionBuilding.OnDestroyDoesNotWork();
                 SceneManager.activeSceneChanged -= precisionBuilding.OnSceneWasLoaded;
+                Game.OnBlockPlaced -= precisionBuilding.NewBlockPlaced;
                 UnityEngine.Object.Destroy(precisionBuilding.gameObject);
                 Configuration.Save();
             }

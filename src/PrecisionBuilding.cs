@@ -23,7 +23,7 @@ namespace PrecisionBuildingProject2
                 activeMachine = Machine.Active();
                 // If the machine is not ready yet, Update keeps polling Machine.Active while
                 // lookForMachine is set.
-                lookForMachine = activeMachine != null;
+                lookForMachine = activeMachine == null;
                 if (machineObjectTracker == null)
                 {
                     machineObjectTracker = SingleInstance<MachineObjectTracker>.Instance;
@@ -912,12 +912,11 @@ namespace PrecisionBuildingProject2
 
             windowRectXPadding = Configuration.GetFloat("PBP2windowRectXPadding", 10);
             windowRectYPadding = Configuration.GetFloat("PBP2windowRectYPadding", 70);
-            // Offsets are read as integers but saved as floats at lines 893-895.
-            gridXOffset = Configuration.GetInt( "PBP2gridOffsetX", 0 );
+            gridXOffset = Configuration.GetFloat( "PBP2gridOffsetX", 0 );
             gridXOffsetString = gridXOffset.ToString( "G" );
-            gridYOffset = Configuration.GetInt( "PBP2gridOffsetY", 6 );
+            gridYOffset = Configuration.GetFloat( "PBP2gridOffsetY", 6 );
             gridYOffsetString = gridYOffset.ToString( "G" );
-            gridZOffset = Configuration.GetInt( "PBP2gridOffsetZ", 0 );
+            gridZOffset = Configuration.GetFloat( "PBP2gridOffsetZ", 0 );
             gridZOffsetString = gridZOffset.ToString( "G" );
             for (int i = 0; i < 3; i++)
             {
@@ -1430,9 +1429,9 @@ namespace PrecisionBuildingProject2
         /// <summary>
         /// Parses with the invariant culture and only a decimal point allowed, so "1.5" works on
         /// any locale but a sign or exponent is rejected. The fallback strips the first character
-        /// and negates the rest, so "-2.5" yields -2.5; any other leading character is also dropped
-        /// and negated, so "+3" yields -3. Input that fails both attempts throws, and every caller
-        /// catches that and keeps its own default.
+        /// and parses the rest, negated unless that character was a plus, so "-2.5" yields -2.5 and
+        /// "+3" yields 3. Input that fails both attempts throws, and every caller catches that and
+        /// keeps its own default.
         /// </summary>
         public static float Parse(string value)
         {
@@ -1443,10 +1442,10 @@ namespace PrecisionBuildingProject2
             }
             catch
             {
-                // Substring(1) on an empty string gives an empty string, which float.Parse
-                // rejects, so "" always throws out of this method.
-                return -float.Parse(value.Substring(1), System.Globalization.NumberStyles.AllowDecimalPoint,
+                // Substring(1) on an empty string throws, so "" always throws out of this method.
+                float magnitude = float.Parse(value.Substring(1), System.Globalization.NumberStyles.AllowDecimalPoint,
                     System.Globalization.NumberFormatInfo.InvariantInfo);
+                return value[0] == '+' ? magnitude : -magnitude;
             }
         }
     }

@@ -108,16 +108,16 @@ namespace PrecisionBuildingProject2
                 if (bb != null)
                 {
                     BlockInfo bi = BlockInfo.FromBlockBehaviour(bb);
-                    // InverseTransformDirection applies rotation and scale only, not translation,
-                    // so positions are not offset by the reference block's position.
-                    bi.Position = lastBlockTransform.InverseTransformDirection(bi.Position);
+                    // InverseTransformPoint undoes the reference block's position, rotation and
+                    // scale, so the copy keeps its layout around the block it is pasted on.
+                    bi.Position = lastBlockTransform.InverseTransformPoint(bi.Position);
                     bi.Rotation = Quaternion.Inverse(lastBlockTransform.rotation) * bi.Rotation;
                     Vector3 scale = default(Vector3);
-                    // Each scale axis is multiplied by the reference block's local scale on the
-                    // same axis, e.g. 2 times 0.5 gives 1.
+                    // Each scale axis is divided by the reference block's local scale on the same
+                    // axis, e.g. 2 over 0.5 gives 4, since pasting multiplies it back.
                     for (int j = 0; j < 3; j++)
                     {
-                        scale[j] = bi.Scale[j] * lastBlockTransform.localScale[j];
+                        scale[j] = bi.Scale[j] / lastBlockTransform.localScale[j];
                     }
                     bi.Scale = scale;
                     blockInfo.Add(bi);
