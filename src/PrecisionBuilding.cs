@@ -1272,7 +1272,9 @@ namespace PrecisionBuildingProject2
                         }
                         else
                         {
+                            // A refused ID puts the current type back in the field.
                             blockID = addPiece.BlockType;
+                            blockIDString = blockID.ToString();
                         }
                     }
                 }

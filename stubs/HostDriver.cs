@@ -62,14 +62,16 @@ namespace StandIn
     public class BlockView
     {
         public int ID;
-        public Vector3 Position, Scale;
-        public Quaternion Rotation;
+        /// <summary>
+        /// Euler angles are in degrees, 0 to 360.
+        /// </summary>
+        public Vector3 Position, Euler, Scale;
         public Color Color;
         public string Skin;
 
         public override string ToString()
         {
-            return "ID " + ID + " at " + Position + " turned " + Rotation.eulerAngles + " scale " + Scale + " colour " + Color + " skin " + Skin;
+            return "ID " + ID + " at " + Position + " turned " + Euler + " scale " + Scale + " colour " + Color + " skin " + Skin;
         }
     }
 
@@ -329,7 +331,7 @@ namespace StandIn
             {
                 ID = b.GetBlockID(),
                 Position = b.transform.position,
-                Rotation = b.transform.rotation,
+                Euler = b.transform.rotation.eulerAngles,
                 Scale = b.transform.localScale,
                 Color = b.GetComponent<Renderer>().material.color,
                 Skin = b.VisualController.shownSkin

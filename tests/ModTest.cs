@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using PrecisionBuildingProject2;
 using StandIn;
+using UnityEngine;
 using Xunit;
 
 // The host driver is global state.
@@ -58,7 +59,59 @@ public abstract class ModTest : IDisposable
     /// </summary>
     protected static void Tick(string label, bool on)
     {
-        if (Controls.First(c => c.Kind == "toggle" && c.Label == label).On != on) Host.Click(label);
+        DrawnControl toggle = Controls.First(c => c.Kind == "toggle" && c.Label == label);
+        if (toggle.On == on) return;
+        Host.Click(label, 1 + Controls.TakeWhile(c => c != toggle).Count(c => c.Label == label && c.Kind != "label"));
+        Host.Frames();
+    }
+
+    /// <summary>
+    /// Clicks the 应用 (apply) that comes first after the control with this label.
+    /// </summary>
+    protected static void Apply(string label)
+    {
+        Host.Click("应用", 1 + Controls.TakeWhile(c => c.Label != label).Count(c => c.Label == "应用"));
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual)
+    {
+        for (int i = 0; i < 3; i++) Assert.Equal(expected[i], actual[i], 3);
+    }
+
+    /// <summary>
+    /// Writes a machine file into the paster's folder, SavedMachines/BSGPasta.
+    /// </summary>
+    protected void WritePaste(string name, params BlockInfo[] blocks)
+    {
+        string folder = Path.Combine(dataFolder, "SavedMachines", "BSGPasta");
+        Directory.CreateDirectory(folder);
+        XmlSaver.Save(new MachineInfo(Vector3.zero, Quaternion.identity, name, blocks.ToList()));
+        File.Move(Path.Combine(dataFolder, "SavedMachines", name + ".bsg"), Path.Combine(folder, name + ".bsg"), true);
+    }
+
+    /// <summary>
+    /// Drags with the mouse from one point to another, in pixels from the top-left as windows are.
+    /// </summary>
+    protected static void Drag(float fromX, float fromY, float toX, float toY)
+    {
+        Host.MoveMouse(fromX, 1080 - fromY);
+        Host.MouseButton(true);
+        Host.Frames();
+        Host.MoveMouse(toX, 1080 - toY);
+        Host.Frames();
+        Host.MouseButton(false);
+        Host.Frames(2);
+    }
+
+    /// <summary>
+    /// Opens the keyboard menu and runs an element of one of its menus with clicks.
+    /// </summary>
+    protected static void RunMenuElement(string menu, string element)
+    {
+        Host.Press(UnityEngine.KeyCode.Return);
+        Host.Click(menu);
+        Host.Click(element);
+        Host.Press(UnityEngine.KeyCode.Escape);
     }
 
     /// <summary>
