@@ -27,6 +27,8 @@ public abstract class ModTest : IDisposable
 
     public void Dispose()
     {
+        // The keyboard menu keeps its pop-up in a static: close any that a test left open.
+        Host.Press(KeyCode.Escape);
         Host.UnloadMod();
         Directory.Delete(dataFolder, true);
     }

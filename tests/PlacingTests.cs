@@ -38,6 +38,7 @@ public class PlacingTests : ModTest
         Assert.Equal(2, Host.World().UndoSteps);
         Tick("位置", true);
         Tick("安装偏移量", false);
+        Type("安装偏移量", "0", "0", "0", "0", "0", "0", "0");
     }
 
     [Fact]
