@@ -140,7 +140,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The engine's rules: directions turn by the rotation only; points also undo position and
+    /// The engine's rules: a direction turns by the rotation only; points also undo position and
     /// scale; world position = parent position + parent rotation * (parent scale * local position).
     /// </summary>
     public class Transform : Component
@@ -190,7 +190,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
@@ -292,7 +291,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Engine.Log(LogType.Log, message + ""); }
         public static void LogError(object message) { Engine.Log(LogType.Error, message + ""); }
     }
 

@@ -57,7 +57,13 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", x, y, z);
+            return "(" + Show(x) + ", " + Show(y) + ", " + Show(z) + ")";
+        }
+
+        // Three decimals; adding 0 turns a rounded -0 into 0.
+        internal static string Show(float value)
+        {
+            return (Math.Round(value, 3) + 0.0).ToString(CultureInfo.InvariantCulture);
         }
     }
 
@@ -65,7 +71,7 @@ namespace UnityEngine
     {
         public float x, y, z, w;
 
-        public Vector4(float x, float y, float z, float w)
+        internal Vector4(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;
@@ -81,7 +87,7 @@ namespace UnityEngine
     {
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w)
+        internal Quaternion(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;
@@ -192,7 +198,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", r, g, b, a);
+            return "RGBA(" + Vector3.Show(r) + ", " + Vector3.Show(g) + ", " + Vector3.Show(b) + ", " + Vector3.Show(a) + ")";
         }
     }
 
@@ -253,7 +259,7 @@ namespace UnityEngine
 
     public struct Ray
     {
-        public Ray(Vector3 origin, Vector3 direction)
+        internal Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
             this.direction = direction * (1 / direction.magnitude);

@@ -72,6 +72,7 @@ public class MenuTests : ModTest
     public void PopUpMovesOnWithEnterAppliesReportsAndCloses()
     {
         Start();
+        Type("安装偏移量", "0");
         RunMenuElement("选项", "显示/隐藏高级选项开关器");
         Host.Click("修改旋转量");
         Host.Click("修改安装偏移量");

@@ -17,7 +17,7 @@ public class PasteTests : ModTest
         Host.Click("two.bsg");
         Tick("在放置模块时插入存档", true);
         Tick("安装偏移量", true);
-        Type("安装偏移量", "0", "1", "0");
+        Type("安装偏移量", "0", "1", "0", "0", "0", "0", "0");
         Host.Place(new Vector3(0, 0, 5), new Vector3(0, 90, 0));
         Host.Frames();
         Tick("安装偏移量", false);
