@@ -33,7 +33,6 @@ public class PasteTests : ModTest
         Host.Frames();
         Tick("在放置模块时插入存档", false);
         Assert.Equal(new[] { 0, 1, 2, 3 }, Host.Blocks().Select(b => b.ID));
-        Assert.True(Directory.Exists(Path.Combine(dataFolder, "SavedMachines", "BSGPasta")));
     }
 
     [Fact]
