@@ -303,7 +303,7 @@ namespace UnityEngine
         internal static readonly List<Component> components = new List<Component>();
         internal static readonly List<Object> toDestroy = new List<Object>();
         internal static readonly List<KeyValuePair<LogType, string>> log = new List<KeyValuePair<LogType, string>>();
-        private static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         internal static void Log(LogType type, string message)
         {
@@ -318,14 +318,13 @@ namespace UnityEngine
         internal static void Send(Component component, string message)
         {
             Type type = component.GetType();
-            string key = type.AssemblyQualifiedName + "." + message;
-            if (!messages.TryGetValue(key, out MethodInfo method))
+            if (!messages.TryGetValue((type, message), out MethodInfo method))
             {
                 for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 }
-                messages[key] = method;
+                messages[(type, message)] = method;
             }
             try
             {
