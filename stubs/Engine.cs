@@ -154,7 +154,21 @@ namespace UnityEngine
 
         internal Vector3 lossyScale
         {
-            get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); }
+            get { return Vector3.Scale(ParentScaleAlongOwnAxes(), localScale); }
+        }
+
+        // The parents' scale along each of this transform's own axes: one axis turned onto
+        // another takes that one's scale.
+        private Vector3 ParentScaleAlongOwnAxes()
+        {
+            Vector3 scale = Vector3.one;
+            for (int axis = 0; _parent != null && axis < 3; axis++)
+            {
+                Vector3 edge = Vector3.zero;
+                edge[axis] = 1;
+                scale[axis] = Vector3.Scale(_parent.lossyScale, localRotation * edge).magnitude;
+            }
+            return scale;
         }
 
         public Vector3 position
@@ -184,7 +198,7 @@ namespace UnityEngine
                 if (_parent != null) _parent.children.Add(this);
                 position = worldPosition;
                 rotation = worldRotation;
-                localScale = _parent == null ? worldScale : Vector3.Divide(worldScale, _parent.lossyScale);
+                localScale = Vector3.Divide(worldScale, ParentScaleAlongOwnAxes());
             }
         }
 
@@ -340,7 +354,8 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             spaar.ModLoader.Game.AnnouncePlacedBlocks();
-            List<MonoBehaviour> behaviours = components.OfType<MonoBehaviour>().ToList();
+            // The loaded scene's components are called before those of objects kept across loads.
+            List<MonoBehaviour> behaviours = components.OfType<MonoBehaviour>().OrderBy(b => b.gameObject.kept).ToList();
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 if (behaviour != null && !behaviour.started)

@@ -144,11 +144,15 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 right = this * new Vector3(1, 0, 0), up = this * new Vector3(0, 1, 0), forward = this * new Vector3(0, 0, 1);
-                double ax = Math.Asin(Math.Max(-1, Math.Min(1, -forward.y)));
-                double ay = Math.Atan2(forward.x, forward.z);
-                double az = Math.Atan2(right.y, up.y);
-                return new Vector3(Degrees(ax), Degrees(ay), Degrees(az));
+                // The matrix's forward column, worked in double so a block pointing straight up
+                // or down reads as that.
+                double qx = x, qy = y, qz = z, qw = w;
+                double fx = 2 * (qx * qz + qw * qy), fy = 2 * (qy * qz - qw * qx), fz = 1 - 2 * (qx * qx + qy * qy);
+                double flat = Math.Sqrt(fx * fx + fz * fz), ax = Math.Atan2(-fy, flat);
+                // Pointing up or down, the turns about y and z are one: z is taken as 0 and y
+                // read from the right axis.
+                if (flat < 1e-5) return new Vector3(Degrees(ax), Degrees(Math.Atan2(2 * (qw * qy - qx * qz), 1 - 2 * (qy * qy + qz * qz))), 0);
+                return new Vector3(Degrees(ax), Degrees(Math.Atan2(fx, fz)), Degrees(Math.Atan2(2 * (qx * qy + qw * qz), 1 - 2 * (qx * qx + qz * qz))));
             }
         }
 

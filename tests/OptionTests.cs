@@ -57,6 +57,8 @@ public class OptionTests : ModTest
         Host.Press(KeyCode.R);
         Host.Press(KeyCode.R);
         Assert.Equal(30, Host.World().PlacementRotation);
+        Editor(true);
+        Assert.Equal("30", Controls.First(c => c.Field == Field("旋转量")).Text);
     }
 
     [Fact]

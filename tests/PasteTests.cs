@@ -11,21 +11,26 @@ public class PasteTests : ModTest
     public void PasterPastesTheSelectedFileOntoAPlacedBlockAndRefreshReloadsIt()
     {
         Host.Reset(dataFolder);
-        WritePaste("two", new BlockInfo { ID = 1, Position = new Vector3(0, 0, 1) }, new BlockInfo { ID = 2, Position = new Vector3(1, 0, 0), Scale = new Vector3(1, 2, 1) });
+        WritePaste("two", new BlockInfo { ID = 1, Position = new Vector3(0, 0, 1) }, new BlockInfo { ID = 2, Position = new Vector3(1, 0, 0), Rotation = Quaternion.Euler(0, 90, 0), Scale = new Vector3(1, 2, 1) });
         Start();
         RunMenuElement("选项", "显示/隐藏存档插入器主界面");
         Host.Click("two.bsg");
         Tick("在放置模块时插入存档", true);
         Tick("安装偏移量", true);
         Type("安装偏移量", "0", "1", "0", "0", "0", "0", "0");
+        Editor(true);
+        Tick("比例", true);
+        Type("比例", "1", "2", "3");
         Host.Place(new Vector3(0, 0, 5), new Vector3(0, 90, 0));
         Host.Frames();
+        Tick("比例", false);
+        Editor(false);
         Tick("安装偏移量", false);
         Assert.Equal(new[] { 0, 1, 2 }, Host.Blocks().Select(b => b.ID));
-        Near(new Vector3(1, 1, 5), Host.Blocks()[1].Position);
+        Near(new Vector3(3, 1, 5), Host.Blocks()[1].Position);
         Near(new Vector3(0, 1, 4), Host.Blocks()[2].Position);
-        Near(new Vector3(0, 90, 0), Host.Blocks()[2].Euler);
-        Assert.Equal(new Vector3(1, 2, 1), Host.Blocks()[2].Scale);
+        Near(new Vector3(0, 180, 0), Host.Blocks()[2].Euler);
+        Near(new Vector3(3, 4, 1), Host.Blocks()[2].Scale);
 
         WritePaste("two", new BlockInfo { ID = 3 });
         Host.Click("刷新");
@@ -92,9 +97,9 @@ public class PasteTests : ModTest
         BlockView[] pasted = Host.Blocks().Skip(3).ToArray();
         Assert.Equal(2, pasted.Length);
         Near(new Vector3(0, 0, 11), pasted[0].Position);
-        Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), pasted[0].Scale);
+        Near(new Vector3(0.5f, 0.5f, 0.5f), pasted[0].Scale);
         Near(new Vector3(0, 0, 10), pasted[1].Position);
-        Assert.Equal(new Vector3(1, 1, 1), pasted[1].Scale);
+        Near(new Vector3(1, 1, 1), pasted[1].Scale);
         Assert.Equal(4, BuildingTools.Selection.Blocks.Count);
         Assert.True(Host.World().ToolsSelecting);
     }
