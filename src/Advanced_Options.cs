@@ -89,6 +89,7 @@ namespace PrecisionBuildingProject2
                         // actually used, so the next popup opens on the current value.
                         PrecisionBuilding.rotationAmountString = v[0].ToString();
                         pbp.rotationAmount = v[0];
+                        if (pbp.tgydBuildingToolsExists) pbp.tgydBuildingToolsAddOn.SetNewRotation(v[0]);
                     });
                 }), guiMenu));
 

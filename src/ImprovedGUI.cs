@@ -201,8 +201,10 @@ namespace PrecisionBuildingProject2
                                 GUI.backgroundColor = Color.grey;
                             }
                             // The same condition has to open and close the horizontal group, or
-                            // GUILayout Begin/End calls become unbalanced.
-                            if (halfSized <= i && subMenuExpanded) {
+                            // GUILayout Begin/End calls become unbalanced, so it is tested once:
+                            // a click on the button between them changes subMenuExpanded.
+                            bool grouped = halfSized <= i && subMenuExpanded;
+                            if (grouped) {
                                 GUILayout.BeginHorizontal();
                             }
                             if (GUILayout.Button(guiMenuArray[i].name, GUILayout.Width(120))) {
@@ -210,7 +212,7 @@ namespace PrecisionBuildingProject2
                                 state = 1;
                                 subMenuExpanded = true;
                             }
-                            if (halfSized <= i && subMenuExpanded) {
+                            if (grouped) {
                                 // Only the selected menu's elements are shown, whichever row they
                                 // sit beside.
                                 if (current < guiMenuArray[currentMenuSelected].guiMenuElements.Length) {

@@ -92,7 +92,8 @@ namespace PrecisionBuildingProject2
                 else if (Event.current.keyCode == KeyCode.Escape)
                 {
                     // Escape marks the window closed, which also blocks the apply step below in
-                    // the same frame.
+                    // the same frame. Focus is cleared as when applying.
+                    GUI.FocusControl("");
                     close = true;
                 }
             }

@@ -73,8 +73,8 @@ namespace PrecisionBuildingProject2
                         // TransformDirection, while the absolute offset uses world axes.
                         if (useRelativePos) newBlockTransform.position += newBlockTransform.TransformDirection(offsetPlaceFloat[0], offsetPlaceFloat[1], offsetPlaceFloat[2]);
                         else newBlockTransform.position += new Vector3(offsetPlaceFloat[0], offsetPlaceFloat[1], offsetPlaceFloat[2]);
-                        if (useRelativeRot) newBlockTransform.Rotate(newBlockTransform.TransformDirection(new Vector3(offsetPlaceFloat[3], offsetPlaceFloat[4], offsetPlaceFloat[5])), offsetPlaceFloat[6]);
-                        else newBlockTransform.Rotate(new Vector3(offsetPlaceFloat[3], offsetPlaceFloat[4], offsetPlaceFloat[5]), offsetPlaceFloat[6]);
+                        if (useRelativeRot) newBlockTransform.Rotate(newBlockTransform.TransformDirection(new Vector3(offsetPlaceFloat[3], offsetPlaceFloat[4], offsetPlaceFloat[5])), offsetPlaceFloat[6], Space.World);
+                        else newBlockTransform.Rotate(new Vector3(offsetPlaceFloat[3], offsetPlaceFloat[4], offsetPlaceFloat[5]), offsetPlaceFloat[6], Space.World);
                     }
                     catch (Exception) { }
                     // An undo snapshot is taken after the offset so the moved position is what
@@ -918,6 +918,7 @@ namespace PrecisionBuildingProject2
             gridYOffsetString = gridYOffset.ToString( "G" );
             gridZOffset = Configuration.GetFloat( "PBP2gridOffsetZ", 0 );
             gridZOffsetString = gridZOffset.ToString( "G" );
+            rotationAmountString = rotationAmount.ToString( "G" );
             for (int i = 0; i < 3; i++)
             {
                 gridB[i] = Configuration.GetBool("PBP2gridB" + i, false);
@@ -1400,7 +1401,7 @@ namespace PrecisionBuildingProject2
         {
             if (applyTimeScale)
             {
-                timeScaleString = timeScaleString.Replace(",", ".").Replace(" ", "");
+                newTimeScaleString = newTimeScaleString.Replace(",", ".").Replace(" ", "");
                 // The time scale is re-parsed only when the text changed. On a parse failure the
                 // last good value is kept, but the text is still recorded, so the same bad text is
                 // not reported again.

@@ -16,6 +16,8 @@ namespace PrecisionBuildingProject2
         public void Start()
         {
             tgydBuildingToolsAddOnFix = gameObject.AddComponent<TGYDBuildingToolsAddOnFix>();
+            // The step restored from the settings goes to the tools at once.
+            SetNewRotation(GetComponent<PrecisionBuilding>().rotationAmount);
         }
 
         /// <summary>

@@ -211,12 +211,18 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Turns about an axis in the transform's own space.
+        /// Turns about an axis in the transform's own space, or in the world's.
         /// </summary>
-        public void Rotate(Vector3 axis, float angle)
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
-            rotation = rotation * Quaternion.AngleAxis(angle, axis);
+            rotation = relativeTo == Space.Self ? rotation * Quaternion.AngleAxis(angle, axis) : Quaternion.AngleAxis(angle, axis) * rotation;
         }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
     }
 
     public class Material

@@ -10,15 +10,6 @@ public class MenuTests : ModTest
         get { return Controls.Any(c => c.Label == "关闭"); }
     }
 
-    private static void Shortcut(KeyCode modifier, KeyCode trigger)
-    {
-        Host.Hold(KeyCode.LeftControl);
-        Host.Press(modifier);
-        Host.Press(trigger);
-        Host.Release(KeyCode.LeftControl);
-        Host.Frames();
-    }
-
     [Fact]
     public void KeyboardMenuIsDrivenByKeysAndClicks()
     {
@@ -47,7 +38,11 @@ public class MenuTests : ModTest
         Host.Press(KeyCode.Escape);
         Host.Frames();
         Assert.False(MenuOpen);
-        RunMenuElement("选项", "显示/隐藏精确建造2mod主界面");
+        Host.Press(KeyCode.Return);
+        Host.Press(KeyCode.DownArrow);
+        Host.Click("选项");
+        Host.Click("显示/隐藏精确建造2mod主界面");
+        Host.Press(KeyCode.Escape);
         Assert.Null(Window("PBP2"));
         Assert.DoesNotContain(Host.Messages, m => m.Contains("GUI Error"));
     }
@@ -94,9 +89,14 @@ public class MenuTests : ModTest
         Host.Press(KeyCode.LeftArrow);
         Host.Click("修改安装偏移量", 2);
         Host.Frames();
-        Type("X", "5");
+        Type("Y", "5");
         Host.Press(KeyCode.Escape);
         Host.Frames();
+        Host.Click("修改旋转量", 2);
+        Host.Frames();
+        Host.Press(KeyCode.Return);
+        Host.Frames();
+        Assert.DoesNotContain(Controls, c => c.Label == "Rotational amount");
         Host.Click("修改安装偏移量", 2);
         Host.Frames();
         Type("X", "1");

@@ -117,6 +117,18 @@ public abstract class ModTest : IDisposable
     }
 
     /// <summary>
+    /// Presses Ctrl+Modifier, then Ctrl+Trigger of an advanced option's shortcut.
+    /// </summary>
+    protected static void Shortcut(KeyCode modifier, KeyCode trigger)
+    {
+        Host.Hold(KeyCode.LeftControl);
+        Host.Press(modifier);
+        Host.Press(trigger);
+        Host.Release(KeyCode.LeftControl);
+        Host.Frames();
+    }
+
+    /// <summary>
     /// Opens or closes the layout editor, which shows the second window; options apply only while
     /// it is closed.
     /// </summary>

@@ -72,6 +72,15 @@ public class OptionTests : ModTest
         Assert.Equal(15, Host.World().ToolsShownStep);
         Host.Press(KeyCode.R);
         Assert.Equal(15, Host.World().PlacementRotation);
+
+        Host.UnloadMod();
+        Start(buildingTools: true);
+        Assert.Equal(15, Host.World().ToolsRotationStep);
+        Host.Rebind("Change Rotation Amount", KeyCode.O, KeyCode.P);
+        Shortcut(KeyCode.O, KeyCode.P);
+        Type("Rotational amount", "30");
+        Host.Press(KeyCode.Return);
+        Assert.Equal(30, Host.World().ToolsRotationStep);
     }
 
     [Fact]
@@ -117,9 +126,12 @@ public class OptionTests : ModTest
     {
         Start();
         Editor(true);
-        Type("时间流速", "0.5");
+        Type("时间流速", "0,5");
         Tick("应用", true);
         Assert.Equal(0.5f, Host.World().TimeScale);
+        Type("时间流速", " 2");
+        Host.Frames();
+        Assert.Equal(2, Host.World().TimeScale);
         Type("时间流速", "");
         Host.Frames();
         Assert.Equal(0, Host.World().TimeScale);

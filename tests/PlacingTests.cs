@@ -27,16 +27,19 @@ public class PlacingTests : ModTest
         Editor(true);
         Tick("位置", true);
         Tick("安装偏移量", true);
-        Type("安装偏移量", "1", "0", "0", "0", "1", "0", "90");
+        Type("安装偏移量", "1", "0", "0", "1", "0", "0", "45");
         Host.Place(new Vector3(0, 0, 3), new Vector3(0, 90, 0));
         BlockView block = Host.Blocks().Last();
         Near(new Vector3(0, 0, 2), block.Position);
-        Near(new Vector3(0, 180, 0), block.Euler);
+        Near(new Vector3(45, 90, 0), block.Euler);
         Tick("位置", false);
+        Tick("旋转量", false);
         Host.Place(new Vector3(0, 0, 6), new Vector3(0, 90, 0));
         Near(new Vector3(1, 0, 6), Host.Blocks().Last().Position);
+        Near(new Vector3(0, 90, 45), Host.Blocks().Last().Euler);
         Assert.Equal(2, Host.World().UndoSteps);
         Tick("位置", true);
+        Tick("旋转量", true);
         Tick("安装偏移量", false);
         Type("安装偏移量", "0", "0", "0", "0", "0", "0", "0");
     }

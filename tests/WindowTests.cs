@@ -39,6 +39,7 @@ public class WindowTests : ModTest
         Tick("x", true);
         Type("旋转度数", "15");
         Host.Click("应用", 2);
+        Type("旋转度数", "90");
         Editor(true);
         Drag(650, 260, 900, 300);
         Editor(false);
@@ -52,6 +53,7 @@ public class WindowTests : ModTest
         Host.LoadScene("build");
         Host.Frames(2);
         Assert.Equal("2.5", Controls.First(c => c.Field == Field("安装区域偏移量")).Text);
+        Assert.Equal("15", Controls.First(c => c.Field == Field("旋转度数")).Text);
         Assert.True(Controls.First(c => c.Label == "x").On);
         Assert.DoesNotContain(Window("PBP2").Controls, c => c.Label == "模块ID");
         Assert.NotNull(Window("BSG paster"));
