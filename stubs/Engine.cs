@@ -162,11 +162,13 @@ namespace UnityEngine
         private Vector3 ParentScaleAlongOwnAxes()
         {
             Vector3 scale = Vector3.one;
-            for (int axis = 0; _parent != null && axis < 3; axis++)
+            if (_parent == null) return scale;
+            Vector3 parentScale = _parent.lossyScale;
+            for (int axis = 0; axis < 3; axis++)
             {
                 Vector3 edge = Vector3.zero;
                 edge[axis] = 1;
-                scale[axis] = Vector3.Scale(_parent.lossyScale, localRotation * edge).magnitude;
+                scale[axis] = Vector3.Scale(parentScale, localRotation * edge).magnitude;
             }
             return scale;
         }
