@@ -387,10 +387,10 @@ namespace PrecisionBuildingProject2
                     }
                     for (int j = 1; j < allColliders.Length; j++) {
                         for (int i = 0; i < 3; i++) {
-                            if (limits[i] < allColliders[j].bounds.min[i]) {
+                            if (limits[i] > allColliders[j].bounds.min[i]) {
                                 limits[i] = allColliders[j].bounds.min[i];
                             }
-                            if (limits[3 + i] > allColliders[j].bounds.max[i]) {
+                            if (limits[3 + i] < allColliders[j].bounds.max[i]) {
                                 limits[3 + i] = allColliders[j].bounds.max[i];
                             }
                         }

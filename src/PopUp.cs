@@ -56,7 +56,7 @@ namespace PrecisionBuildingProject2
                 GUILayout.EndArea();
             }
             bool nextLine = false;
-            if (Event.current.isKey)
+            if (Event.current.type == EventType.KeyDown)
             {
                 if (Event.current.keyCode == KeyCode.Return || Event.current.keyCode == KeyCode.KeypadEnter)
                 {

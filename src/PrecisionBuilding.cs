@@ -129,9 +129,7 @@ namespace PrecisionBuildingProject2
                         }
                     }
                     newBlockTransform.localScale = scale;//done when the block is placed
-                    // activeMachine is not null-checked here, unlike the offset branch; any
-                    // exception is caught by the outer handler and logged.
-                    activeMachine.UndoSystem.Snapshot();
+                    if (activeMachine != null) if (activeMachine.UndoSystem != null) activeMachine.UndoSystem.Snapshot();
                 }
                 if (rotateWhenPlacing)
                 {

@@ -4,6 +4,7 @@
 // typing that the host driver queued lands on the control it names.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 
 namespace UnityEngine
@@ -24,6 +25,8 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static readonly List<KeyCode> pending = new List<KeyCode>();
         internal static readonly List<KeyCode> down = new List<KeyCode>();
+        internal static readonly List<KeyCode> up = new List<KeyCode>();
+        private static readonly List<KeyCode> wasPressed = new List<KeyCode>();
         internal static bool mouseDownPending, mouseUpPending;
         private static bool mouseDown, mouseUp;
 
@@ -47,6 +50,8 @@ namespace UnityEngine
         {
             down.AddRange(pending);
             pending.Clear();
+            up.Clear();
+            up.AddRange(wasPressed.Where(key => !GetKey(key)));
             mouseDown = mouseDownPending;
             mouseUp = mouseUpPending;
             mouseDownPending = mouseUpPending = false;
@@ -54,6 +59,8 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
+            wasPressed.Clear();
+            wasPressed.AddRange(held.Concat(down));
             down.Clear();
             mouseDown = mouseUp = false;
         }
@@ -63,22 +70,36 @@ namespace UnityEngine
             held.Clear();
             pending.Clear();
             down.Clear();
+            up.Clear();
+            wasPressed.Clear();
             mouseDownPending = mouseUpPending = mouseDown = mouseUp = false;
             mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
         }
     }
 
+    public enum EventType
+    {
+        Repaint,
+        KeyDown,
+        KeyUp
+    }
+
     public class Event
     {
-        public bool isKey;
+        public EventType type;
         public KeyCode keyCode;
 
         /// <summary>
-        /// During OnGUI: the key pressed this frame, the first one if several.
+        /// During OnGUI: the key pressed this frame, the first one if several; else the key let go
+        /// of since the last frame.
         /// </summary>
         public static Event current
         {
-            get { return Input.down.Count > 0 ? new Event { isKey = true, keyCode = Input.down[0] } : new Event(); }
+            get
+            {
+                if (Input.down.Count > 0) return new Event { type = EventType.KeyDown, keyCode = Input.down[0] };
+                return Input.up.Count > 0 ? new Event { type = EventType.KeyUp, keyCode = Input.up[0] } : new Event();
+            }
         }
     }
 

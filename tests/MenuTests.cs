@@ -101,7 +101,9 @@ public class MenuTests : ModTest
         Host.Frames();
         Type("X", "1");
         Host.Press(KeyCode.Return);
+        Host.Frames();
         Host.Press(KeyCode.Return);
+        Host.Frames();
         Assert.Equal("0", OffsetX);
         Host.Press(KeyCode.Return);
         Host.Frames();
