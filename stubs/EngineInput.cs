@@ -25,8 +25,7 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static readonly List<KeyCode> pending = new List<KeyCode>();
         internal static readonly List<KeyCode> down = new List<KeyCode>();
-        internal static readonly List<KeyCode> up = new List<KeyCode>();
-        private static readonly List<KeyCode> wasPressed = new List<KeyCode>();
+        internal static readonly List<KeyCode> wasPressed = new List<KeyCode>();
         internal static bool mouseDownPending, mouseUpPending;
         private static bool mouseDown, mouseUp;
 
@@ -50,8 +49,6 @@ namespace UnityEngine
         {
             down.AddRange(pending);
             pending.Clear();
-            up.Clear();
-            up.AddRange(wasPressed.Where(key => !GetKey(key)));
             mouseDown = mouseDownPending;
             mouseUp = mouseUpPending;
             mouseDownPending = mouseUpPending = false;
@@ -70,7 +67,6 @@ namespace UnityEngine
             held.Clear();
             pending.Clear();
             down.Clear();
-            up.Clear();
             wasPressed.Clear();
             mouseDownPending = mouseUpPending = mouseDown = mouseUp = false;
             mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
@@ -98,7 +94,8 @@ namespace UnityEngine
             get
             {
                 if (Input.down.Count > 0) return new Event { type = EventType.KeyDown, keyCode = Input.down[0] };
-                return Input.up.Count > 0 ? new Event { type = EventType.KeyUp, keyCode = Input.up[0] } : new Event();
+                List<KeyCode> up = Input.wasPressed.Where(key => !Input.GetKey(key)).ToList();
+                return up.Count > 0 ? new Event { type = EventType.KeyUp, keyCode = up[0] } : new Event();
             }
         }
     }
