@@ -153,8 +153,8 @@ namespace PrecisionBuildingProject2
                     if (!ReferenceEquals(bsgPaste, null))
                     {
                         // The pasted blocks are built onto the new block's transform. The new
-                        // block itself is removed afterwards in Update (line 447), so it acts only
-                        // as an anchor for the paste.
+                        // block itself is removed afterwards in Update, so it acts only as an
+                        // anchor for the paste.
                         List<BlockBehaviour> newBlocks = bsgPaste.PasteOn(newBlockTransform);
                         if (tgydBuildingToolsExists) if (selectBlocksAfterPasting) tgydBuildingToolsAddOn.AddBlocksToSelection(newBlocks);
                         // Removal is deferred to Update rather than done inside the placement
@@ -551,8 +551,8 @@ namespace PrecisionBuildingProject2
                                 currentPBP2GUI = i;
                                 // Converts the element's position from options-window coordinates
                                 // to main-window coordinates before it is marked active, so the
-                                // drag continues from where it was grabbed. The drop step at line
-                                // 512 reverses this conversion.
+                                // drag continues from where it was grabbed. The drop step below
+                                // reverses this conversion.
                                 allPBP2GUI[i].myRect.position -= windowRect.position - windowRect2.position;
                                 allPBP2GUI[i].active = true;
                                 break;
@@ -630,7 +630,7 @@ namespace PrecisionBuildingProject2
         /// </summary>
         public void CalculateSize()
         {
-            // The padding is added here and removed again at lines 644-651, so the window keeps
+            // The padding is added here and removed again at the end, so the window keeps
             // its on-screen edges while the element bounds are measured without the header area.
             // The options window uses a fixed 10 and 40 in place of the configurable padding.
             windowRect.xMin += windowRectXPadding;
@@ -664,7 +664,7 @@ namespace PrecisionBuildingProject2
                 }
             }
             // Shifts the union of element bounds by the padding so the windows grow by the same
-            // amount the elements overhang. The loop at line 614 then moves every element by that
+            // amount the elements overhang. The loop below then moves every element by that
             // same offset, which keeps element coordinates relative to their window.
             nextToButtons.x -= windowRectXPadding;
             popoutMenu.x -= 10;
@@ -680,8 +680,8 @@ namespace PrecisionBuildingProject2
             else
             {
                 // With no active elements the window shrinks back by the padding. The minimum
-                // sizes at lines 628-642 then restore at least 200x70 for the main window and
-                // 200x200 for the options window.
+                // sizes below then restore at least 200x70 for the main window and 200x200 for
+                // the options window.
                 windowRect.xMax -= 10;
                 windowRect.yMax -= 70;
             }
@@ -920,9 +920,9 @@ namespace PrecisionBuildingProject2
             for (int i = 0; i < 3; i++)
             {
                 gridB[i] = Configuration.GetBool("PBP2gridB" + i, false);
-                // Each guide plane is a unit cube flattened to zero thickness on its own axis by
-                // lines 829-831. It is made a trigger so it does not collide with blocks, and it
-                // persists across scene loads.
+                // Each guide plane is a unit cube, flattened to zero thickness on its own axis
+                // below. It is made a trigger so it does not collide with blocks, and it persists
+                // across scene loads.
                 gridG[i] = GameObject.CreatePrimitive(PrimitiveType.Cube);
                 DontDestroyOnLoad(gridG[i]);
                 gridG[i].layer = 12;
@@ -989,8 +989,8 @@ namespace PrecisionBuildingProject2
             }
         }
         /// <summary>
-        /// Saves every setting and destroys the guide planes. Nothing shown here calls it, so these
-        /// settings are saved only if another caller invokes it.
+        /// Saves every setting and destroys the guide planes. Loader.OnUnload calls it before the
+        /// object is destroyed.
         /// </summary>
         public void OnDestroyDoesNotWork()
         {//Save configurations
