@@ -74,7 +74,7 @@ namespace PrecisionBuildingProject2
                     }
                 }
 
-                Transform go = new GameObject("临时物体").transform;
+                Transform pivot = new GameObject("临时物体").transform;
 
                 List<Transform> parents = new List<Transform>();
                 for (int i = 0; i < spawned.Count; i++)
@@ -82,12 +82,12 @@ namespace PrecisionBuildingProject2
                     parents.Add(spawned[i].transform.parent);
                     // Blocks are parented to a temporary pivot at the origin, so moving the pivot
                     // carries their saved layout onto the target.
-                    spawned[i].transform.parent = go;
+                    spawned[i].transform.parent = pivot;
                 }
-                go.position = blockToPasteOn.position;
-                go.rotation = blockToPasteOn.rotation;
+                pivot.position = blockToPasteOn.position;
+                pivot.rotation = blockToPasteOn.rotation;
                 // Copies the target's scale too, so positions are scaled with the target.
-                go.localScale = blockToPasteOn.localScale;
+                pivot.localScale = blockToPasteOn.localScale;
                 for (int i = 0; i < spawned.Count; i++)
                 {
                     // Original parents are restored, and the blocks keep the world pose they were
@@ -95,7 +95,7 @@ namespace PrecisionBuildingProject2
                     spawned[i].transform.parent = parents[i];
                 }
 
-                UnityEngine.Object.Destroy(go.gameObject);
+                UnityEngine.Object.Destroy(pivot.gameObject);
             }
             else
             {

@@ -72,16 +72,16 @@ namespace PrecisionBuildingProject2
                     _popUp = null;
                 }
             } else {
-                // Applies the requested selection and recomputes halfSized, the first row at which
-                // element buttons are drawn beside the menu buttons. This centres the element
+                // Applies the requested selection and recomputes firstElementRow, the first row at
+                // which element buttons are drawn beside the menu buttons. This centres the element
                 // column on the selected menu. Example: menu 4 with 5 elements gives 4 - (4/2) =
                 // 2. The close entry has no elements, so int.MaxValue keeps every row plain.
                 if (setCurrentMenuSelected != currentMenuSelected) {
                     currentMenuSelected = setCurrentMenuSelected;
                     if (currentMenuSelected != guiMenuArray.Length) {
-                        halfSized = currentMenuSelected - ((guiMenuArray[currentMenuSelected].guiMenuElements.Length - 1) / 2);
+                        firstElementRow = currentMenuSelected - ((guiMenuArray[currentMenuSelected].guiMenuElements.Length - 1) / 2);
                     } else {
-                        halfSized = int.MaxValue;
+                        firstElementRow = int.MaxValue;
                     }
                 }
                 if (state == 0) {
@@ -174,10 +174,10 @@ namespace PrecisionBuildingProject2
         }
         /// <summary>
         /// current is the running element index shared across one OnGUI pass: elements are drawn
-        /// one per row beside menus from halfSized on, and any left over go in a column next to the
-        /// close button.
+        /// one per row beside menus from firstElementRow on, and any left over go in a column next
+        /// to the close button.
         /// </summary>
-        int halfSized = 0;
+        int firstElementRow = 0;
         int current = 0;
         public void OnGUI() {
             if (_popUp != null) {
@@ -185,7 +185,8 @@ namespace PrecisionBuildingProject2
             } else {
                 if (state != 0) {
                     // Skips drawing for a frame while a click-driven selection change waits for
-                    // Update. Otherwise halfSized and currentMenuSelected would be out of step.
+                    // Update. Otherwise firstElementRow and currentMenuSelected would be out of
+                    // step.
                     if (setCurrentMenuSelected != currentMenuSelected) {
                         return;
                     }
@@ -203,7 +204,7 @@ namespace PrecisionBuildingProject2
                             // The same condition has to open and close the horizontal group, or
                             // GUILayout Begin/End calls become unbalanced, so it is tested once:
                             // a click on the button between them changes subMenuExpanded.
-                            bool grouped = halfSized <= i && subMenuExpanded;
+                            bool grouped = firstElementRow <= i && subMenuExpanded;
                             if (grouped) {
                                 GUILayout.BeginHorizontal();
                             }
@@ -274,9 +275,9 @@ namespace PrecisionBuildingProject2
                             } else {
                                 GUI.backgroundColor = Color.grey;
                             }
-                            // In state 2 the element column is always shown, so only halfSized
-                            // controls the row grouping.
-                            if (halfSized <= i) {
+                            // In state 2 the element column is always shown, so only
+                            // firstElementRow controls the row grouping.
+                            if (firstElementRow <= i) {
                                 GUILayout.BeginHorizontal();
                             }
                             if (GUILayout.Button(guiMenuArray[i].name, GUILayout.Width(120))) {
@@ -284,7 +285,7 @@ namespace PrecisionBuildingProject2
                                 state = 1;
                                 subMenuExpanded = true;
                             }
-                            if (halfSized <= i) {
+                            if (firstElementRow <= i) {
                                 if (current < guiMenuArray[currentMenuSelected].guiMenuElements.Length) {
                                     if (current == guiMenuArray[currentMenuSelected].currentElement) {
                                         GUI.backgroundColor = selectedBackground;

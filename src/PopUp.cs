@@ -104,7 +104,7 @@ namespace PrecisionBuildingProject2
                 if (!close)
                 {
                     float[] values = new float[myValues.Length];
-                    bool b = false;
+                    bool failed = false;
                     // Any field that fails to parse logs the error and aborts, so Apply never
                     // receives partial values and the window stays open.
                     for (int i = 0; i < values.Length; i++)
@@ -116,11 +116,11 @@ namespace PrecisionBuildingProject2
                         catch (Exception e)
                         {
                             ModConsole.AddMessage(LogType.Exception, "在转换 " + myValues[i].value + " 时发生了以下错误：", e.ToString());
-                            b = true;
+                            failed = true;
                             break;
                         }
                     }
-                    if (!b)
+                    if (!failed)
                     {
                         Apply(values);
                         // Focus is cleared so the next pop-up starts at its own first field.

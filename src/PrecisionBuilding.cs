@@ -201,12 +201,12 @@ namespace PrecisionBuildingProject2
         private float gridZOffset;
         private static bool applyGridOffset = false;
         /// <summary>
-        /// gridB holds the per-axis visibility toggles, gridG the plane cubes and gridR their
-        /// renderers. Index 0 is the x plane, 1 the y plane and 2 the z plane.
+        /// gridShown holds the per-axis visibility toggles, gridPlanes the plane cubes and
+        /// gridRenderers their renderers. Index 0 is the x plane, 1 the y plane and 2 the z plane.
         /// </summary>
-        private static bool[] gridB = new bool[3];
-        private GameObject[] gridG = new GameObject[3];
-        private Renderer[] gridR = new Renderer[3];
+        private static bool[] gridShown = new bool[3];
+        private GameObject[] gridPlanes = new GameObject[3];
+        private Renderer[] gridRenderers = new Renderer[3];
         private float gridDiv = 1;
         private static string gridDivString = "1";
         private static bool applyGridDiv = false;
@@ -224,7 +224,7 @@ namespace PrecisionBuildingProject2
         private static string[] betterOffsetPlaceString = new string[] { "0", "0", "0" };
         private static string[] betterRotationPlaceString = new string[] { "0", "0", "0" };
         private static bool applyBetterOffSet = false;
-        private bool last = false;
+        private bool wasSimulating = false;
         private static bool changeColor = false;
         private static string[] newColorString = new string[] { "255", "255", "255", "255" };
         private ColorSwitch colorSwitch;
@@ -263,9 +263,9 @@ namespace PrecisionBuildingProject2
                 GUILayout.BeginArea( myRect );
                 GUILayout.Label( "显示并应用安装区域的方向:", new GUILayoutOption[] { } );
                 GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                gridB[ 0 ] = GUILayout.Toggle( gridB[ 0 ], "x" );
-                gridB[ 1 ] = GUILayout.Toggle( gridB[ 1 ], "y" );
-                gridB[ 2 ] = GUILayout.Toggle( gridB[ 2 ], "z" );
+                gridShown[ 0 ] = GUILayout.Toggle( gridShown[ 0 ], "x" );
+                gridShown[ 1 ] = GUILayout.Toggle( gridShown[ 1 ], "y" );
+                gridShown[ 2 ] = GUILayout.Toggle( gridShown[ 2 ], "z" );
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
@@ -452,9 +452,9 @@ namespace PrecisionBuildingProject2
                 if( displayOptions && maximized ) windowRect2 = GUI.Window( windowID2, windowRect2, OptionsWindow, "PBP2-Ex" );
                 if( currentPBP2GUI != -1 )
                 {
-                    PBP2GUIElements wtf = allPBP2GUI[ currentPBP2GUI ];
-                    Rect wtfRect = new Rect( wtf.myRect.x + windowRect.x, wtf.myRect.y + windowRect.y, wtf.myRect.width, wtf.myRect.height );
-                    wtf.onGUI( wtfRect );
+                    PBP2GUIElements draggedElement = allPBP2GUI[ currentPBP2GUI ];
+                    Rect draggedRect = new Rect( draggedElement.myRect.x + windowRect.x, draggedElement.myRect.y + windowRect.y, draggedElement.myRect.width, draggedElement.myRect.height );
+                    draggedElement.onGUI( draggedRect );
                 }
             }
             if( displayBSGPaster )
@@ -919,21 +919,21 @@ namespace PrecisionBuildingProject2
             rotationAmountString = rotationAmount.ToString( "G" );
             for (int i = 0; i < 3; i++)
             {
-                gridB[i] = Configuration.GetBool("PBP2gridB" + i, false);
+                gridShown[i] = Configuration.GetBool("PBP2gridB" + i, false);
                 // Each guide plane is a unit cube, flattened to zero thickness on its own axis
                 // below. It is made a trigger so it does not collide with blocks, and it persists
                 // across scene loads.
-                gridG[i] = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                DontDestroyOnLoad(gridG[i]);
-                gridG[i].layer = 12;
-                gridR[i] = gridG[i].GetComponent<Renderer>();
-                gridR[i].enabled = gridB[i];
-                gridR[i].material.color = new Color(0.39f, 0, 0.12f, 0.5f);
-                gridG[i].GetComponent<Collider>().isTrigger = true;
+                gridPlanes[i] = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                DontDestroyOnLoad(gridPlanes[i]);
+                gridPlanes[i].layer = 12;
+                gridRenderers[i] = gridPlanes[i].GetComponent<Renderer>();
+                gridRenderers[i].enabled = gridShown[i];
+                gridRenderers[i].material.color = new Color(0.39f, 0, 0.12f, 0.5f);
+                gridPlanes[i].GetComponent<Collider>().isTrigger = true;
             }
-            gridG[0].transform.localScale = new Vector3(0, 1, 1);
-            gridG[1].transform.localScale = new Vector3(1, 0, 1);
-            gridG[2].transform.localScale = new Vector3(1, 1, 0);
+            gridPlanes[0].transform.localScale = new Vector3(0, 1, 1);
+            gridPlanes[1].transform.localScale = new Vector3(1, 0, 1);
+            gridPlanes[2].transform.localScale = new Vector3(1, 1, 0);
             windowRect.x = Configuration.GetFloat("PBP2Wx", windowRect.x);
             windowRect.y = Configuration.GetFloat("PBP2Wy", windowRect.y);
             windowRect2.x = Configuration.GetFloat("PBP2W2x", windowRect2.x);
@@ -953,8 +953,8 @@ namespace PrecisionBuildingProject2
         public void SetUpAddOns()
         {
             tgydBuildingToolsExists = false;
-            GameObject BuildyKidsCommunity = GameObject.Find("TGYD's Building Tools");
-            if (BuildyKidsCommunity != null)
+            GameObject buildingTools = GameObject.Find("TGYD's Building Tools");
+            if (buildingTools != null)
             {
                 tgydBuildingToolsExists = true;
                 tgydBuildingToolsAddOn = gameObject.AddComponent<TGYDBuildingToolsAddOn>();
@@ -1008,10 +1008,10 @@ namespace PrecisionBuildingProject2
             Configuration.SetFloat("PBP2BSGPastery", windowRect3.y);
             for (int i = 0; i < 3; i++)
             {
-                Configuration.SetBool("PBP2gridB" + i, gridB[i]);
-                if (gridG[i] != null)
+                Configuration.SetBool("PBP2gridB" + i, gridShown[i]);
+                if (gridPlanes[i] != null)
                 {
-                    Destroy(gridG[i]);
+                    Destroy(gridPlanes[i]);
                 }
             }
             Configuration.SetFloat("PBP2Wx", windowRect.x);
@@ -1105,26 +1105,26 @@ namespace PrecisionBuildingProject2
             }
             if( StatMaster.isSimulating )
             {
-                // Guide planes are hidden once when simulation starts. The last flag keeps the
-                // loop from running every frame.
-                if( !last )
+                // Guide planes are hidden once when simulation starts. The wasSimulating flag keeps
+                // the loop from running every frame.
+                if( !wasSimulating )
                 {
                     for( int i = 0; i < 3; i++ )
                     {
-                        gridR[ i ].enabled = false;
+                        gridRenderers[ i ].enabled = false;
                     }
-                    last = true;
+                    wasSimulating = true;
                 }
             }
             else
             {
                 // On the first frame after simulation the renderers are turned on, then the
                 // per-axis checks below switch off any plane not toggled on.
-                if( last )
+                if( wasSimulating )
                 {
                     for( int i = 0; i < 3; i++ )
                     {
-                        gridR[ i ].enabled = true;
+                        gridRenderers[ i ].enabled = true;
                     }
                 }
                 if( placeAtOffset )//the place block at offset option
@@ -1242,13 +1242,13 @@ namespace PrecisionBuildingProject2
                     blockIDString = blockIDString.Replace( " ", "" ).Replace( ".", "" );
                     if( blockIDString != "" )
                     {
-                        bool doubo = true;
+                        bool validID = true;
                         try
                         {
                             blockID = int.Parse( blockIDString );
                         }
-                        catch (Exception) { doubo = false; }
-                        if( doubo )
+                        catch (Exception) { validID = false; }
+                        if( validID )
                         {
                             if( Game.AddPiece != null )
                             {
@@ -1257,11 +1257,11 @@ namespace PrecisionBuildingProject2
                                 // unchecked.
                                 if( !PrefabMaster.BlockPrefabs.ContainsKey( blockID ) )
                                 {
-                                    doubo = false;
+                                    validID = false;
                                 }
                             }
                         }
-                        if( doubo )
+                        if( validID )
                         {
                             addPiece.SetBlockType( blockID );
                             // Reads the type back from AddPiece so the field shows what was
@@ -1313,17 +1313,17 @@ namespace PrecisionBuildingProject2
                                            "permanently broken until you modified the\n" +
                                            "configuration! Please don't do this again!" );
                 }
-                if( gridB[ 0 ] )
+                if( gridShown[ 0 ] )
                 {//block zone stuff
-                    gridR[ 0 ].enabled = true;
+                    gridRenderers[ 0 ].enabled = true;
                     Ray ray = Camera.main.ScreenPointToRay( Input.mousePosition );
                     if( ray.origin.x == gridXOffset )
                     {
                         // When the camera sits exactly on the plane, the camera position is
                         // snapped directly, because the intersection distance would be 0/0.
-                        gridG[ 0 ].transform.position = new Vector3( gridXOffset,
-                                                                     Mathf.Round( ray.origin.y * gridDiv ) / gridDiv,
-                                                                     Mathf.Round( ray.origin.z * gridDiv ) / gridDiv );
+                        gridPlanes[ 0 ].transform.position = new Vector3( gridXOffset,
+                                                                          Mathf.Round( ray.origin.y * gridDiv ) / gridDiv,
+                                                                          Mathf.Round( ray.origin.z * gridDiv ) / gridDiv );
                     }
                     else if( ray.direction.x != 0 )
                     {
@@ -1331,54 +1331,54 @@ namespace PrecisionBuildingProject2
                         // origin x 10, direction x -0.5 and offset 0, the distance is 20. A ray
                         // parallel to the plane hides it instead.
                         Vector3 outputVect = ray.GetPoint( ( gridXOffset - ray.origin.x ) / ray.direction.x );
-                        gridG[ 0 ].transform.position = new Vector3( gridXOffset,
-                                                                     Mathf.Round( outputVect.y * gridDiv ) / gridDiv,
-                                                                     Mathf.Round( outputVect.z * gridDiv ) / gridDiv );
+                        gridPlanes[ 0 ].transform.position = new Vector3( gridXOffset,
+                                                                          Mathf.Round( outputVect.y * gridDiv ) / gridDiv,
+                                                                          Mathf.Round( outputVect.z * gridDiv ) / gridDiv );
                     }
-                    else gridR[ 0 ].enabled = false;
+                    else gridRenderers[ 0 ].enabled = false;
                 }
-                else gridR[ 0 ].enabled = false;
-                if( gridB[ 1 ] )
+                else gridRenderers[ 0 ].enabled = false;
+                if( gridShown[ 1 ] )
                 {// y plane
-                    gridR[ 1 ].enabled = true;
+                    gridRenderers[ 1 ].enabled = true;
                     Ray ray = Camera.main.ScreenPointToRay( Input.mousePosition );
                     if( ray.origin.y == gridYOffset )
                     {
-                        gridG[ 1 ].transform.position = new Vector3( Mathf.Round( ray.origin.x * gridDiv ) / gridDiv,
-                                                                     gridYOffset,
-                                                                     Mathf.Round( ray.origin.z * gridDiv ) / gridDiv );
+                        gridPlanes[ 1 ].transform.position = new Vector3( Mathf.Round( ray.origin.x * gridDiv ) / gridDiv,
+                                                                          gridYOffset,
+                                                                          Mathf.Round( ray.origin.z * gridDiv ) / gridDiv );
                     }
                     else if( ray.direction.y != 0 )
                     {
                         Vector3 outputVect = ray.GetPoint( ( gridYOffset - ray.origin.y ) / ray.direction.y );
-                        gridG[ 1 ].transform.position = new Vector3( Mathf.Round( outputVect.x * gridDiv ) / gridDiv,
-                                                                     gridYOffset,
-                                                                     Mathf.Round( outputVect.z * gridDiv ) / gridDiv );
+                        gridPlanes[ 1 ].transform.position = new Vector3( Mathf.Round( outputVect.x * gridDiv ) / gridDiv,
+                                                                          gridYOffset,
+                                                                          Mathf.Round( outputVect.z * gridDiv ) / gridDiv );
                     }
-                    else gridR[ 1 ].enabled = false;
+                    else gridRenderers[ 1 ].enabled = false;
                 }
-                else gridR[ 1 ].enabled = false;
-                if( gridB[ 2 ] )
+                else gridRenderers[ 1 ].enabled = false;
+                if( gridShown[ 2 ] )
                 {//z plane
-                    gridR[ 2 ].enabled = true;
+                    gridRenderers[ 2 ].enabled = true;
                     Ray ray = Camera.main.ScreenPointToRay( Input.mousePosition );
                     if( ray.origin.z == gridZOffset )
                     {
-                        gridG[ 2 ].transform.position = new Vector3( Mathf.Round( ray.origin.x * gridDiv ) / gridDiv,
-                                                                     Mathf.Round( ray.origin.y * gridDiv ) / gridDiv,
-                                                                     gridZOffset );
+                        gridPlanes[ 2 ].transform.position = new Vector3( Mathf.Round( ray.origin.x * gridDiv ) / gridDiv,
+                                                                          Mathf.Round( ray.origin.y * gridDiv ) / gridDiv,
+                                                                          gridZOffset );
                     }
                     else if( ray.direction.z != 0 )
                     {
                         Vector3 outputVect = ray.GetPoint( ( gridZOffset - ray.origin.z ) / ray.direction.z );
-                        gridG[ 2 ].transform.position = new Vector3( Mathf.Round( outputVect.x * gridDiv ) / gridDiv,
-                                                                     Mathf.Round( outputVect.y * gridDiv ) / gridDiv,
-                                                                     gridZOffset );
+                        gridPlanes[ 2 ].transform.position = new Vector3( Mathf.Round( outputVect.x * gridDiv ) / gridDiv,
+                                                                          Mathf.Round( outputVect.y * gridDiv ) / gridDiv,
+                                                                          gridZOffset );
                     }
-                    else gridR[ 2 ].enabled = false;
+                    else gridRenderers[ 2 ].enabled = false;
                 }
-                else gridR[ 2 ].enabled = false;
-                last = false;
+                else gridRenderers[ 2 ].enabled = false;
+                wasSimulating = false;
             }
         }
 
