@@ -250,19 +250,19 @@ namespace PrecisionBuildingProject2
         {//Remaining customisation windows
             new PBP2GUIElements( true, new Rect( 0, 70, 200, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "安装区域偏移量", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                gridXOffsetString = GUILayout.TextField( gridXOffsetString, new GUILayoutOption[] { } );
-                gridYOffsetString = GUILayout.TextField( gridYOffsetString, new GUILayoutOption[] { } );
-                gridZOffsetString = GUILayout.TextField( gridZOffsetString, new GUILayoutOption[] { } );
-                if( GUILayout.Button( "应用", new GUILayoutOption[] { } ) ) applyGridOffset = true;
+                GUILayout.Label( "安装区域偏移量" );
+                GUILayout.BeginHorizontal();
+                gridXOffsetString = GUILayout.TextField( gridXOffsetString );
+                gridYOffsetString = GUILayout.TextField( gridYOffsetString );
+                gridZOffsetString = GUILayout.TextField( gridZOffsetString );
+                if( GUILayout.Button( "应用" ) ) applyGridOffset = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( true, new Rect( 200, 70, 100, 80 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "显示并应用安装区域的方向:", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
+                GUILayout.Label( "显示并应用安装区域的方向:" );
+                GUILayout.BeginHorizontal();
                 gridShown[ 0 ] = GUILayout.Toggle( gridShown[ 0 ], "x" );
                 gridShown[ 1 ] = GUILayout.Toggle( gridShown[ 1 ], "y" );
                 gridShown[ 2 ] = GUILayout.Toggle( gridShown[ 2 ], "z" );
@@ -271,20 +271,20 @@ namespace PrecisionBuildingProject2
             } ),
             new PBP2GUIElements( true, new Rect( 0, 120, 200, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "旋转度数", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                rotationAmountString = GUILayout.TextField( rotationAmountString, new GUILayoutOption[] { } );
-                if( GUILayout.Button( "应用", new GUILayoutOption[] { } ) ) applyNewRotationAmount = true;
+                GUILayout.Label( "旋转度数" );
+                GUILayout.BeginHorizontal();
+                rotationAmountString = GUILayout.TextField( rotationAmountString );
+                if( GUILayout.Button( "应用" ) ) applyNewRotationAmount = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( true, new Rect( 200, 120, 100, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "模块ID", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
+                GUILayout.Label( "模块ID" );
+                GUILayout.BeginHorizontal();
                 // The assignment inside the comparison flags applyNewBlockID only when the text
                 // actually changed this frame.
-                if( blockIDString != ( blockIDString = GUILayout.TextField( blockIDString, new GUILayoutOption[] { } ) ) ) applyNewBlockID = true;
+                if( blockIDString != ( blockIDString = GUILayout.TextField( blockIDString ) ) ) applyNewBlockID = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
@@ -304,34 +304,34 @@ namespace PrecisionBuildingProject2
             } ),
             new PBP2GUIElements( false, new Rect( 0, 70, 100, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "旋转量", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                rotation = GUILayout.TextField( rotation, new GUILayoutOption[] { } );
-                if( GUILayout.Button( "应用", new GUILayoutOption[] { } ) ) applyNewRotation = true;
+                GUILayout.Label( "旋转量" );
+                GUILayout.BeginHorizontal();
+                rotation = GUILayout.TextField( rotation );
+                if( GUILayout.Button( "应用" ) ) applyNewRotation = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( false, new Rect( 100, 70, 200, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "安装区域精度", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                gridDivString = GUILayout.TextField( gridDivString, new GUILayoutOption[] { } );
-                if( GUILayout.Button( "应用", new GUILayoutOption[] { } ) ) applyGridDiv = true;
+                GUILayout.Label( "安装区域精度" );
+                GUILayout.BeginHorizontal();
+                gridDivString = GUILayout.TextField( gridDivString );
+                if( GUILayout.Button( "应用" ) ) applyGridDiv = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( false, new Rect( 0, 120, 200, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "修改重力", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                for (int i = 0; i < 3; i++) gravity[ i ] = GUILayout.TextField( gravity[ i ], new GUILayoutOption[] { } );
-                if( GUILayout.Button( "应用", new GUILayoutOption[] { } ) ) applyNewGravity = true;
+                GUILayout.Label( "修改重力" );
+                GUILayout.BeginHorizontal();
+                for (int i = 0; i < 3; i++) gravity[ i ] = GUILayout.TextField( gravity[ i ] );
+                if( GUILayout.Button( "应用" ) ) applyNewGravity = true;
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( false, new Rect( 200, 120, 100, 100 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                if( GUILayout.Button( "以指定的\n位置/角度\n放置模块", new GUILayoutOption[] { GUILayout.Height( 50 ), GUILayout.Width( 80 ) } ) ) placeAtOffset = true;
+                if( GUILayout.Button( "以指定的\n位置/角度\n放置模块", GUILayout.Height( 50 ), GUILayout.Width( 80 ) ) ) placeAtOffset = true;
                 GUILayout.EndArea();
             } ),
             new PBP2GUIElements( false, new Rect( 0, 170, 200, 50 ), ( Rect myRect ) => {
@@ -352,8 +352,8 @@ namespace PrecisionBuildingProject2
             } ),
             new PBP2GUIElements( false, new Rect( 0, 220, 200, 50 ), ( Rect myRect ) => {
             GUILayout.BeginArea( myRect );
-                GUILayout.Label( "偏移量将相对于:", new GUILayoutOption[] { } );
-            GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
+                GUILayout.Label( "偏移量将相对于:" );
+            GUILayout.BeginHorizontal();
             useRelativePos = GUILayout.Toggle( useRelativePos, "位置" );
             useRelativeRot = GUILayout.Toggle( useRelativeRot, "旋转量" );
             GUILayout.EndHorizontal();
@@ -361,9 +361,9 @@ namespace PrecisionBuildingProject2
             } ),
             new PBP2GUIElements( false, new Rect( 200, 220, 100, 50 ), ( Rect myRect ) => {
                 GUILayout.BeginArea( myRect );
-                GUILayout.Label( "时间流速", new GUILayoutOption[] { } );
-                GUILayout.BeginHorizontal( new GUILayoutOption[] { } );
-                newTimeScaleString = GUILayout.TextField( newTimeScaleString, new GUILayoutOption[] { } );
+                GUILayout.Label( "时间流速" );
+                GUILayout.BeginHorizontal();
+                newTimeScaleString = GUILayout.TextField( newTimeScaleString );
                 applyTimeScale = GUILayout.Toggle( applyTimeScale, "应用" );
                 GUILayout.EndHorizontal();
                 GUILayout.EndArea();

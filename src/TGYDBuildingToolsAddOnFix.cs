@@ -112,7 +112,7 @@ namespace PrecisionBuildingProject2
                     // scale, so the copy keeps its layout around the block it is pasted on.
                     bi.Position = lastBlockTransform.InverseTransformPoint(bi.Position);
                     bi.Rotation = Quaternion.Inverse(lastBlockTransform.rotation) * bi.Rotation;
-                    Vector3 scale = default(Vector3);
+                    Vector3 scale = new Vector3();
                     // Each scale axis is divided by the reference block's local scale on the same
                     // axis, e.g. 2 over 0.5 gives 4, since pasting multiplies it back.
                     for (int j = 0; j < 3; j++)
