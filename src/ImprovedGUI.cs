@@ -124,7 +124,7 @@ namespace PrecisionBuildingProject2
                     }
                     // Digits pick a menu by position and jump straight into it. i % Length wraps
                     // keys beyond the menu count, and with no menus at all it divides by zero.
-                    for (int i = 0; i < 10; i++) {
+                    for (int i = 0; i < numberKeys.Length; i++) {
                         if (Input.GetKeyDown(numberKeys[i]) || Input.GetKeyDown(numpadKeys[i])) {
                             setCurrentMenuSelected = i % (guiMenuArray.Length);
                             state = 2;
@@ -158,7 +158,7 @@ namespace PrecisionBuildingProject2
                     }
                     // A digit runs that element and closes the whole overlay. Digits past the
                     // element count are ignored.
-                    for (int i = 0; i < 10 && i < guiMenuArray[currentMenuSelected].guiMenuElements.Count(); i++) {
+                    for (int i = 0; i < numberKeys.Length && i < guiMenuArray[currentMenuSelected].guiMenuElements.Count(); i++) {
                         if (Input.GetKeyDown(numberKeys[i]) || Input.GetKeyDown(numpadKeys[i])) {
                             guiMenuArray[currentMenuSelected].currentElement = i;
                             guiMenuArray[currentMenuSelected].guiMenuElements[guiMenuArray[currentMenuSelected].currentElement].Apply.Invoke(guiMenuArray[currentMenuSelected].guiMenuElements[guiMenuArray[currentMenuSelected].currentElement]);
