@@ -4,7 +4,6 @@
 // typing that the host driver queued lands on the control it names.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using StandIn;
 
 namespace UnityEngine
@@ -57,7 +56,8 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             wasPressed.Clear();
-            wasPressed.AddRange(held.Concat(down));
+            wasPressed.AddRange(held);
+            wasPressed.AddRange(down);
             down.Clear();
             mouseDown = mouseUp = false;
         }
@@ -94,8 +94,9 @@ namespace UnityEngine
             get
             {
                 if (Input.down.Count > 0) return new Event { type = EventType.KeyDown, keyCode = Input.down[0] };
-                List<KeyCode> up = Input.wasPressed.Where(key => !Input.GetKey(key)).ToList();
-                return up.Count > 0 ? new Event { type = EventType.KeyUp, keyCode = up[0] } : new Event();
+                foreach (KeyCode key in Input.wasPressed)
+                    if (!Input.GetKey(key)) return new Event { type = EventType.KeyUp, keyCode = key };
+                return new Event();
             }
         }
     }
